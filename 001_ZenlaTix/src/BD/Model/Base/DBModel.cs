@@ -1,0 +1,62 @@
+using ZenlaTix.BD.BS;
+using ZenlaTix.BD.BS.Base;
+using ZenlaTix.BD.Entity;
+using SQLite.Net;
+using System.IO;
+using Xamarin.Forms;
+
+namespace ZenlaTix.BD.Model.Base
+{
+    internal class DBModel : IModel
+    {
+        private SQLiteConnection _context;
+        private IConfig _config;
+
+        public DBModel()
+        {
+            _config = DependencyService.Get<IConfig>();
+
+            var dbName = "ZenlaTix.db3";
+            var path = Path.Combine(_config.DirectorioDB, dbName);
+            _context = new SQLite.Net.SQLiteConnection(_config.Plataforma, path);
+
+            _context.CreateTable<Usuario>();
+            _context.CreateTable<Configuracion>();
+        }
+
+        public SQLiteConnection GetContext()
+        {
+            return _context;
+        }
+
+        public void OpenConnection() {
+        }
+
+        public void CloseConnection() {
+        
+            _context.Close();
+            _context.Dispose();
+        }
+
+        public void Begin() {
+            if(!_context.IsInTransaction)
+            {
+                _context.BeginTransaction();              
+            }
+        }
+
+        public void Commit() {
+            if(_context.IsInTransaction)
+            {
+                _context.Commit();
+            }      
+        }
+
+        public void RollBack() {
+            if(_context.IsInTransaction)
+            {
+                _context.Rollback();
+            }         
+        }
+    }
+}

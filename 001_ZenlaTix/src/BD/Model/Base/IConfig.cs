@@ -1,0 +1,10 @@
+using SQLite.Net.Interop;
+
+namespace ZenlaTix.BD.Model.Base
+{
+    public interface IConfig
+    {
+        string DirectorioDB { get; }
+        ISQLitePlatform Plataforma { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZenlaTix.Interfaces
+{
+    public interface IToastService
+    {
+        void Show(string contentText);
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZenlaTix.Interfaces
+{
+    public interface IWaiting
+    {
+        void Show();
+        void Show(string msg);
+        void Hide();
+    }
+}

@@ -1,0 +1,11 @@
+namespace ZenlaTix.Renderers
+{
+    public enum BorderStyle
+    {
+        Default,
+        None,
+        BottomLine,
+        Rect,
+        RoundRect
+    }
+}

@@ -1,0 +1,8 @@
+namespace ZenlaTix.VO.AutoCompartido
+{
+    public enum AutoCompartidoTipo
+    {
+        Ida = 1,
+        Regreso = 2
+    }
+}

@@ -1,0 +1,8 @@
+namespace ZenlaTix.VO.Chat
+{
+    public enum ChatSide
+    {
+        Sender = 1,
+        Receiver = 2
+    }
+}
