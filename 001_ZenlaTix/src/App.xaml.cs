@@ -94,7 +94,7 @@ namespace ZenlaTix
             // The value stays empty until OnTokenRefresh supplies a token.
             SNSUtils.RegistrationId = String.Empty;
             // Any platform other than Android is treated as iOS.
-            SNSUtils.PlatformDevice = Device.RuntimePlatform == "Android" ? SNSUtils.Platform.Android : SNSUtils.Platform.Ios;
+            SNSUtils.PlatformDevice = Device.RuntimePlatform == "Android" ? SNSUtils.Platform.Android : SNSUtils.Platform.IOS;
 
             CrossPushNotification.Current.OnTokenRefresh += (s, p) =>
             {

@@ -1,6 +1,5 @@
 using ZenlaTix.VO;
 using ZenlaTix.VO.Contenido;
-using ZenlaTix.VO.Solicitud;
 using ZenlaTix.VO.Usuario;
 
 namespace ZenlaTix.Interfaces

@@ -342,19 +342,19 @@ namespace ZenlaTix.Util
         /// </summary>
         public async Task<List<ContenidoVO>> GetPrimerDiaList(ContenidoFiltroVO request)
 		{
-            request.TipoCategoria = (int)TipoCategoriaContenidoEnum.PrimerDia;
+            request.TipoCategoria = (int)CategoriaContenidoTipo.MiPrimerDia;
 			return await GetContenidoList(request);
 		}
 
         public async Task<List<ContenidoVO>> GetLugarInteresList(ContenidoFiltroVO request)
 		{
-            request.TipoCategoria = (int)TipoCategoriaContenidoEnum.LugarInteres;
+            request.TipoCategoria = (int)CategoriaContenidoTipo.LugaresDeInteres;
 			return await GetContenidoList(request);
 		}
 
         public async Task<List<ContenidoVO>> GetAvisoOportunoList(ContenidoFiltroVO request)
 		{
-            request.TipoCategoria = (int)TipoCategoriaContenidoEnum.Aviso;
+            request.TipoCategoria = (int)CategoriaContenidoTipo.AvisoOportuno;
 			return await GetContenidoList(request);
 		}
 
@@ -364,7 +364,7 @@ namespace ZenlaTix.Util
         public async Task<bool> GetIsPrimerDiaHabilitado()
         {
             var dict = new Dictionary<string, object>();
-            dict.Add("tipo", (int)TipoCategoriaContenidoEnum.PrimerDia);
+            dict.Add("tipo", (int)CategoriaContenidoTipo.MiPrimerDia);
             
             var response = await ExecutePost<ResponseVO<bool>>(
                                 "api/services/app/Contenido/GetIsContenidoHabilitado",

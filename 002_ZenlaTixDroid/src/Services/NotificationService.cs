@@ -5,7 +5,6 @@ using Android.Media;
 using Android.OS;
 using Android.Support.V7.App;
 using Android.Support.V4.App;
-using ZenlaTix.BD.Tables;
 using ZenlaTix.Droid.Services;
 using ZenlaTix.Interfaces;
 using Plugin.PushNotification;

@@ -3,20 +3,12 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using ZenlaTix.Pages.Authentication;
-using ZenlaTix.Pages.Misc;
 using ZenlaTix.Util;
 using ZenlaTix.ViewModel;
 using ZenlaTix.VO;
 using ZenlaTix.VO.AutoCompartido;
 using Xamarin.Forms;
 using ZenlaTix.VO.Base;
-using ZenlaTix.Pages.Notification;
-using ZenlaTix.VO.Notification;
-using ZenlaTix.VO.Empretiendo;
-using ZenlaTix.Pages.Misc.Agenda;
-using ZenlaTix.VO.Agenda;
-using ZenlaTix.VO.Empretiendo.Info;
 using ZenlaTix.VO.Catalogo;
 using ZenlaTix.Pages.Chat;
 using ZenlaTix.VO.Chat;
@@ -77,7 +69,7 @@ namespace ZenlaTix.Pages.AutoCompartido
 
 			// Accept and reject apply only to pending requests; cancel applies only to authorized
 			// ones, so each button is inert for the other statuses.
-			if(!b.IsAccion || p.Estatus != AutoCompartidoPasajeroEstatus.Pendiente)
+			if(!b.IsAccion || p.Estatus != AutoCompartidoPasajeroEstatus.Solicitado)
 				return;
 
             this.onPasajeroAccion(p.Id.Value, AutoCompartidoPasajeroEstatus.Autorizado);
@@ -88,7 +80,7 @@ namespace ZenlaTix.Pages.AutoCompartido
 			AutoCompartidoPasajeroViewItem b = (AutoCompartidoPasajeroViewItem)((StackLayout)sender).BindingContext;
 			AutoCompartidoPasajeroVO       p = (AutoCompartidoPasajeroVO)(b.Entidad);
 
-			if(!b.IsAccion || p.Estatus != AutoCompartidoPasajeroEstatus.Pendiente)
+			if(!b.IsAccion || p.Estatus != AutoCompartidoPasajeroEstatus.Solicitado)
 				return;
 
 			this.onPasajeroAccion(p.Id.Value, AutoCompartidoPasajeroEstatus.Rechazado);

@@ -1,6 +1,5 @@
 using System;
 using ZenlaTix.Util;
-using ZenlaTix.Util.Logger;
 using ZenlaTix.VO;
 using ZenlaTix.ViewModel;
 using Xamarin.Forms;

@@ -664,7 +664,7 @@ namespace ZenlaTix.Pages.AutoCompartido
             string[] actions = new[] { "" };
             switch (miVO.Estatus)
             {
-                case AutoCompartidoPasajeroEstatus.Compartido:
+                case AutoCompartidoPasajeroEstatus.Solicitado:
                     actions = new[] { "Iniciar Chat", "Autorizar", "Rechazar" };
                     break;
                 case AutoCompartidoPasajeroEstatus.Autorizado:
@@ -703,7 +703,7 @@ namespace ZenlaTix.Pages.AutoCompartido
 
             // Accept and reject are only allowed while the request is still pending; cancel only
             // after it was authorized.
-            if (!viewItem.IsAccion || miVO.Estatus != AutoCompartidoPasajeroEstatus.Compartido)
+            if (!viewItem.IsAccion || miVO.Estatus != AutoCompartidoPasajeroEstatus.Solicitado)
                 return;
 
             onPasajeroAccion((long)miVO.Id, AutoCompartidoPasajeroEstatus.Autorizado);
@@ -714,7 +714,7 @@ namespace ZenlaTix.Pages.AutoCompartido
             var viewItem = (AutoCompartidoPasajeroViewItem)((StackLayout)sender).BindingContext;
             var miVO = (AutoCompartidoPasajeroVO)viewItem.Entidad;
 
-            if (!viewItem.IsAccion || miVO.Estatus != AutoCompartidoPasajeroEstatus.Compartido)
+            if (!viewItem.IsAccion || miVO.Estatus != AutoCompartidoPasajeroEstatus.Solicitado)
                 return;
 
             onPasajeroAccion((long)miVO.Id, AutoCompartidoPasajeroEstatus.Rechazado);

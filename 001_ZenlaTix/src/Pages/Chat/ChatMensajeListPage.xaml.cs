@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZenlaTix.Pages.Cuentas;
 using Xamarin.Forms;
 using ZenlaTix.VO;
-using ZenlaTix.Util.transporte;
-using ZenlaTix.Pages.Combo;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
-using ZenlaTix.VO.General;
-using ZenlaTix.VO.Visita;
 using Microsoft.AspNet.SignalR.Client;
 using Microsoft.AspNet.SignalR.Client.Transports;
 using ZenlaTix.Util;

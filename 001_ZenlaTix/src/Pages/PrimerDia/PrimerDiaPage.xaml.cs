@@ -1,6 +1,5 @@
 using ZenlaTix.VO;
 using ZenlaTix.VO.Contenido;
-using ZenlaTix.VO.Noticia;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

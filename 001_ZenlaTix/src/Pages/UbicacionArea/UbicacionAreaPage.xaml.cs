@@ -1,14 +1,10 @@
 using System;
 using System.Linq;
-using ZenlaTix.Pages.Cuentas;
 using Xamarin.Forms;
 using ZenlaTix.VO;
-using ZenlaTix.Util.transporte;
 using ZenlaTix.Util;
-using ZenlaTix.Pages.Combo;
 using ZenlaTix.VO.Catalogo;
 using System.Collections.ObjectModel;
-using ZenlaTix.VO.General;
 using ZenlaTix.VO.Base;
 using ZenlaTix.ViewModel;
 

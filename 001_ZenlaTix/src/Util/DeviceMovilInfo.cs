@@ -1,0 +1,10 @@
+namespace ZenlaTix.Util
+{
+    public class DeviceMovilInfo
+    {
+        public static string getAppVersion()
+        {
+            return typeof(DeviceMovilInfo).Assembly.GetName().Version.ToString();
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace ZenlaTix.VO.Base
+{
+    public class BaseVO
+    {
+    }
+}

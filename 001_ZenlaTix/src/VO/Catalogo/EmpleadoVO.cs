@@ -1,0 +1,7 @@
+namespace ZenlaTix.VO.Catalogo
+{
+    public class EmpleadoVO
+    {
+        public long? Usuario { get; set; }
+    }
+}

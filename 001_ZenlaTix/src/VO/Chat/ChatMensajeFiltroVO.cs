@@ -1,0 +1,10 @@
+using ZenlaTix.VO.Base;
+
+namespace ZenlaTix.VO.Chat
+{
+    public class ChatMensajeFiltroVO : RequestVO
+    {
+        public long UserId { get; set; }
+        public int? TenantId { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace ZenlaTix.VO.Chat
+{
+    public class ChatUsuarioVO
+    {
+        public string Name { get; set; }
+        public string Value { get; set; }
+    }
+}
