@@ -19,7 +19,7 @@ namespace ZenlaTix.Util
         private IHubProxy _chatHubProxy;
         private IHubProxy _abpCommonHub;
         
-        private const string _url = "https://chat.example/";
+        private readonly string _url = new BD.Facade.ConfiguracionFacade().GetConfiguracionPorCodigo("001").Valor;
 
         //*************************************
         // -> Event to receive server command
