@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace ZenlaTix.Pages
+{
+    public partial class WaitPage : ContentPage
+    {
+        public WaitPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
