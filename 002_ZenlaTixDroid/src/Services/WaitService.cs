@@ -6,6 +6,8 @@ using Android.Widget;
 using ZenlaTix.Droid.Services;
 using ZenlaTix.Interfaces;
 using Xamarin.Forms;
+using ProgressBar = Android.Widget.ProgressBar;
+using RelativeLayout = Android.Widget.RelativeLayout;
 
 [assembly: Dependency(typeof(WaitService))]
 namespace ZenlaTix.Droid.Services
