@@ -4,7 +4,6 @@ namespace ZenlaTix.Util
 {
     public class TelvirexException : Exception
     {
-        public TelvirexExceptionResult Resultado { get; private set; }
         public string MensajeUsuario { get; private set; }
 
         public TelvirexException(string mensajeUsuario) : this(TelvirexExceptionResult.ErrorControlado, mensajeUsuario)
@@ -13,13 +12,11 @@ namespace ZenlaTix.Util
 
         public TelvirexException(TelvirexExceptionResult resultado, string mensajeUsuario) : base(mensajeUsuario)
         {
-            Resultado = resultado;
             MensajeUsuario = mensajeUsuario;
         }
 
         public TelvirexException(Exception ex) : base(ex.Message, ex)
         {
-            Resultado = TelvirexExceptionResult.ErrorControlado;
             MensajeUsuario = ex.Message;
         }
     }
