@@ -11,6 +11,9 @@ var port = new Uri((builder.Configuration["urls"] ?? "http://127.0.0.1:5080").Sp
 builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
 var app = builder.Build();
 Load(Path.Combine(AppContext.BaseDirectory, "seed.json"));
+// The admin switch of a content feature, e.g. --habilitados:1 false (or the variable habilitados__1=false): overrides the seed's flag.
+foreach (var h in app.Configuration.GetSection("habilitados").GetChildren())
+    Seed["habilitados"]![h.Key] = h.Value == "true";
 
 app.Map("/", () => Results.Text("ZenlaTix server stand-in"));
 app.MapPost("/api/Account/Authenticate", (HttpContext ctx) => Run(ctx, false, c =>
