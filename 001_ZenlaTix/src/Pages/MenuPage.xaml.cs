@@ -62,6 +62,10 @@ namespace ZenlaTix.Pages
                 {
                     this.OnCerrarSesion();
                 }
+                else if (item.Clave == 9)
+                {
+                    this.OnNormal(new Login.ChangePasswordPage(this.sesion));
+                }
             }
             catch (Exception ex)
             {
@@ -87,6 +91,7 @@ namespace ZenlaTix.Pages
             this.Items.Add(new Util.ListViewItem() { Clave = 5, Encabezado = "Aviso oportuno", IconText = "menu_avisooportuno.png" });
             this.Items.Add(new Util.ListViewItem() { Clave = 6, Encabezado = "Chat", IconText = "menu_chat.png" });
             this.Items.Add(new Util.ListViewItem() { Clave = 7, Encabezado = "Aviso de privacidad & Términos y Condiciones", IconText = "menu_avisoprivacidad.png" });
+            this.Items.Add(new Util.ListViewItem() { Clave = 9, Encabezado = "Cambiar contraseña", IconText = "menu_cambiarcontrasenia.png" });
             this.Items.Add(new Util.ListViewItem() { Clave = 8, Encabezado = "Cerrar sesión", IconText = "menu_cerrarsesion.png" });
         }
 

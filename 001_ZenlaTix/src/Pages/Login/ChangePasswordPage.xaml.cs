@@ -81,6 +81,8 @@ namespace ZenlaTix.Pages.Login
 
                 // The server's result text is shown to the user as is, on success.
                 string resultado = await restService.ResetPasswordAsync(resetPasswordVO);
+                sesion.Usuario.Password = resetPasswordVO.NewPassword;
+                new BD.Facade.UsuarioFacade().SaveUsuario(sesion.Usuario);
 
                 await DisplayAlert("Aviso", resultado, "Aceptar");
 
