@@ -196,7 +196,7 @@ namespace Android
 
         // Until the main thread has been idle for half a second, no page handler is still at work, no request waits for its answer
         // and no wait dialog is up (or an alert sits on it).
-        void Asentar() => Bombear(() => DateTime.UtcNow - Bucle.Ultimo > TimeSpan.FromMilliseconds(500) && Red.Pendientes == 0
+        void Asentar() => Bombear(() => DateTime.UtcNow - Bucle.Ultimo > TimeSpan.FromMilliseconds(500) && Red.Pendientes == 0 && Bucle.Vacia
             && (alertas.Count > 0 || Dialogos.Count == 0 && !Bucle.Ocupado()), 20);
 
         List<Page> Cadena()
@@ -689,6 +689,7 @@ namespace Android
         int hilo;
         internal DateTime Ultimo = DateTime.UtcNow;
         internal bool EnHilo => Environment.CurrentManagedThreadId == hilo;
+        internal bool Vacia => cola.Count == 0;
 
         internal void Adoptar()
         {
