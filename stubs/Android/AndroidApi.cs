@@ -104,7 +104,6 @@ namespace Android.App
     public class Application : Context
     {
         public static Context Context { get; internal set; }
-        internal Application() { }
         protected Application(IntPtr javaReference, Runtime.JniHandleOwnership transfer) { }
         public virtual void OnCreate() { }
     }
@@ -220,7 +219,6 @@ namespace Android.Graphics
         public byte R, G, B, A;
         public Color(byte r, byte g, byte b, byte a) { R = r; G = g; B = b; A = a; }
         public static Color Transparent => new Color(0, 0, 0, 0);
-        public override string ToString() => $"#{A:X2}{R:X2}{G:X2}{B:X2}";
     }
 
     public class Typeface
@@ -261,7 +259,6 @@ namespace Android.Graphics.Drawables
     {
         public ShapeDrawable(Shapes.Shape s) { }
         public Paint Paint { get; } = new Paint();
-        public override string ToString() => "flat " + Paint.Color;
     }
 
     public class GradientDrawable : Drawable
@@ -371,8 +368,7 @@ namespace Android.Widget
         public TextView(Context context) : base(context) { }
         public string Text { get; set; } = "";
         public Typeface Typeface { get; set; }
-        internal float TamanoTexto;
-        public void SetTextSize(Util.ComplexUnitType unit, float size) => TamanoTexto = size;
+        public void SetTextSize(Util.ComplexUnitType unit, float size) { }
         internal override IEnumerable<string> Textos() => new[] { Text ?? "" };
     }
 

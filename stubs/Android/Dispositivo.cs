@@ -76,7 +76,7 @@ namespace Android
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (p, a) => alertas.Add(a));
             var tipos = Cabecera().GetTypes();
             var tipoApp = tipos.FirstOrDefault(t => t.IsDefined(typeof(App.ApplicationAttribute)));
-            var aplicacion = tipoApp == null ? new App.Application() : (App.Application)Activator.CreateInstance(tipoApp, IntPtr.Zero, Runtime.JniHandleOwnership.DoNotTransfer);
+            var aplicacion = (App.Application)Activator.CreateInstance(tipoApp, IntPtr.Zero, Runtime.JniHandleOwnership.DoNotTransfer);
             App.Application.Context = aplicacion;
             Correr(aplicacion.OnCreate);
             if (lanzar)
@@ -388,7 +388,8 @@ namespace Android
             renderizador?.Asignar(visual);
         }
 
-        static bool Tocable(Element e) => e is Button || e is Switch || (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+        static bool Tocable(Element e) => e is Button || e is Switch || ConToque(e);
+        static bool ConToque(Element e) => e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
 
         string Texto(Element e)
         {
@@ -408,7 +409,7 @@ namespace Android
                 case ListView _: t = "ListView"; break;
                 case ActivityIndicator a when a.IsRunning: t = "ActivityIndicator (running)"; break;
             }
-            var toque = e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+            var toque = ConToque(e);
             if (t == null && !toque)
                 return null;
             t = (t ?? e.GetType().Name) + (toque ? " (tap)" : "");

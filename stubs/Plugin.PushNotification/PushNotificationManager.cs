@@ -7,7 +7,6 @@ namespace Plugin.PushNotification
 {
     public class PushNotificationManager
     {
-        private string token;
         private string pendingToken;
         private IDictionary<string, object> pendingOpened;
         private EventHandler<PushNotificationTokenEventArgs> onTokenRefresh;
@@ -50,9 +49,7 @@ namespace Plugin.PushNotification
         {
             PushNotificationManager current = CrossPushNotification.Current;
             current.NotificationHandler = handler;
-            if (resetToken || current.token == null)
-                current.token = Guid.NewGuid().ToString("N");
-            current.RaiseToken(current.token);
+            current.RaiseToken(Guid.NewGuid().ToString("N"));
         }
 
         public static void ProcessIntent(object activity, IDictionary<string, object> extras)

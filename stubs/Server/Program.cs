@@ -18,8 +18,7 @@ foreach (var h in app.Configuration.GetSection("habilitados").GetChildren())
 app.Map("/", () => Results.Text("ZenlaTix server stand-in"));
 app.MapPost("/api/Account/Authenticate", (HttpContext ctx) => Run(ctx, false, c =>
 {
-    var tenant = Tenants.FirstOrDefault(t => Eq(S(t["tenancyName"]), S(c.B["tenancyName"])))
-        ?? throw new Refused("Error de inicio de sesión", $"No existe el inquilino \"{S(c.B["tenancyName"])}\".");
+    var tenant = Tenant(c.B) ?? throw new Refused("Error de inicio de sesión", $"No existe el inquilino \"{S(c.B["tenancyName"])}\".");
     var user = FindUser(tenant, S(c.B["usernameOrEmailAddress"]));
     if (user == null || S(user["password"]) != S(c.B["password"]))
         throw new Refused("Error de inicio de sesión", "Usuario o contraseña incorrectos.");
@@ -29,14 +28,12 @@ app.MapPost("/api/Account/Authenticate", (HttpContext ctx) => Run(ctx, false, c 
 }));
 app.MapPost("/Account/SendUserPasswordResetLink", (HttpContext ctx) => Run(ctx, false, c =>
 {
-    var tenant = Tenants.FirstOrDefault(t => Eq(S(t["tenancyName"]), S(c.B["tenancyName"])));
-    var user = tenant == null ? null : FindUser(tenant, S(c.B["userName"]));
+    var user = Tenant(c.B) is JsonObject tenant ? FindUser(tenant, S(c.B["userName"])) : null;
     return user == null ? throw new Refused("No se encontró el usuario.", "Verifica el nombre de usuario.") : null;
 }));
 app.MapPost("/Account/ResetPassword", (HttpContext ctx) => Run(ctx, false, c =>
 {
-    var tenant = Tenants.FirstOrDefault(t => Eq(S(t["tenancyName"]), S(c.B["tenancyName"])));
-    var user = tenant == null ? null : FindUser(tenant, S(c.B["usernameOrEmailAddress"]));
+    var user = Tenant(c.B) is JsonObject tenant ? FindUser(tenant, S(c.B["usernameOrEmailAddress"])) : null;
     if (user == null || S(user["password"]) != S(c.B["currentPassword"]))
         throw new Refused("No fue posible cambiar la contraseña.", "La contraseña actual no es correcta.");
     if (string.IsNullOrWhiteSpace(S(c.B["newPassword"])))
@@ -92,6 +89,7 @@ static class Db
     public static bool Eq(string? a, string? b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
     public static JsonObject? ById(IEnumerable<JsonObject> l, long? id) => l.FirstOrDefault(x => N(x["id"]) == id);
     public static JsonObject Clone(JsonObject o) => o.DeepClone().AsObject();
+    public static JsonObject? Tenant(JsonObject b) => Tenants.FirstOrDefault(t => Eq(S(t["tenancyName"]), S(b["tenancyName"])));
     public static JsonObject? FindUser(JsonObject tenant, string? name) => Users.FirstOrDefault(u => N(u["tenantId"]) == N(tenant["id"])
         && (Eq(S(u["userName"]), name) || Eq(S(u["emailAddress"]), name)));
     public static string FullName(JsonObject u) => $"{S(u["name"])} {S(u["surname"])}";
@@ -205,6 +203,7 @@ static class Db
             v["estatus"] = Libres(v) > 0 ? 1 : 2;
     }
     public static JsonObject? MiViaje(Call c, long tipo) => Viajes.FirstOrDefault(v => N(v["empleadoId"]) == c.EmpId && N(v["tipo"]) == tipo && N(v["estatus"]) != 9);
+    public static JsonObject? MiVista(Call c, long tipo) => MiViaje(c, tipo) is JsonObject v ? Vista(v, Filas(v).Where(p => N(p["estatus"]) != 9)) : null;
     public static JsonObject Vista(JsonObject v, IEnumerable<JsonObject> filas)
     {
         var r = Clone(v);
@@ -302,8 +301,8 @@ static class Db
             return arn;
         },
 
-        ["CompartirAuto/GetAutoCompartidoHaciaTorre"] = c => MiViaje(c, 1) is JsonObject v ? Vista(v, Filas(v).Where(p => N(p["estatus"]) != 9)) : null,
-        ["CompartirAuto/GetAutoCompartidoDesdeTorre"] = c => MiViaje(c, 2) is JsonObject v ? Vista(v, Filas(v).Where(p => N(p["estatus"]) != 9)) : null,
+        ["CompartirAuto/GetAutoCompartidoHaciaTorre"] = c => MiVista(c, 1),
+        ["CompartirAuto/GetAutoCompartidoDesdeTorre"] = c => MiVista(c, 2),
         ["CompartirAuto/SaveAutoCompartido"] = c => Guardar(c),
         ["CompartirAuto/CancelarAutoCompartido"] = c =>
         {

@@ -9,14 +9,13 @@ using ZenlaTix.Util;
 using ZenlaTix.VO;
 using ZenlaTix.VO.AutoCompartido;
 using ZenlaTix.VO.Base;
-using ZenlaTix.VO.Usuario;
 
 namespace ZenlaTix.Tests
 {
     public class AutoCompartidoTests
     {
         // Another user of the seed through the app's own REST client (it signs in on the first 401).
-        static RestService Rest(string usuario) => new RestService(new SesionVO { Usuario = new UsuarioVO { TenancyName = "default", UsernameOrEmailAddress = usuario, Password = "123qwe" } });
+        static RestService Rest(string usuario) => new RestService(new SesionVO { Usuario = Entorno.Usuario(usuario) });
 
         static T Run<T>(Func<Task<T>> f) => Task.Run(f).GetAwaiter().GetResult();
 
@@ -36,8 +35,6 @@ namespace ZenlaTix.Tests
         }
 
         static string Num(string pantalla, string texto, int mas = 0) => Linea(pantalla, texto, mas).Trim().Split(' ')[0];
-
-        static int Obligatorios(string pantalla) => pantalla.Split("\"El campo es obligatorio.\"").Length - 1;
 
         static string Ejecutar(Dispositivo d, params string[] comandos) => comandos.Select(d.Ejecutar).ToList().Last();
 
@@ -156,19 +153,19 @@ namespace ZenlaTix.Tests
             using var servidor = new Servidor();
             var d = Entorno.Sesion(servidor, "conductor");
             // Return trip: departure location, office and meeting point required; the hidden typed departure point is not.
-            Assert.Equal(11, Obligatorios(Ejecutar(d, "tap \"Comparte auto\"", "tap \"Compartir mi auto desde\"", "tap \"COMPARTIR VIAJE\"")));
+            Assert.Equal(11, InicioTests.Veces(Ejecutar(d, "tap \"Comparte auto\"", "tap \"Compartir mi auto desde\"", "tap \"COMPARTIR VIAJE\""), "\"El campo es obligatorio.\""));
             // Outbound trip: arrival location and office required; the hidden typed arrival point is not.
             var s = Ejecutar(d, "back", "tap \"Compartir mi auto hacia\"", "tap \"COMPARTIR VIAJE\"");
-            Assert.Equal(10, Obligatorios(s));
+            Assert.Equal(10, InicioTests.Veces(s, "\"El campo es obligatorio.\""));
             // "Otros": the typed arrival point takes the office's place.
             Assert.Contains("obligatorio", Linea(s = Ejecutar(d, "pick \"[Ubicación de llegada]\" 2", "tap \"COMPARTIR VIAJE\""), "Entry \"\" [Punto de llegada]", 1));
-            Assert.Equal(9, Obligatorios(s));
+            Assert.Equal(9, InicioTests.Veces(s, "\"El campo es obligatorio.\""));
             Assert.Contains("El campo solo acepta letras y números.", Ejecutar(d, "type \"[Placa\" A-1", "tap \"COMPARTIR VIAJE\""));
             s = Ejecutar(d, "type \"[Placa\" AB12", "tap \"COMPARTIR VIAJE\"");
             Assert.Contains("La longitud del campo no debe pasar de 3 caracteres.", s);
             Assert.DoesNotContain("letras y números", s);
             Dias(d, s, "Viernes");
-            Assert.Equal(8, Obligatorios(d.Ejecutar("tap \"COMPARTIR VIAJE\"")));
+            Assert.Equal(8, InicioTests.Veces(d.Ejecutar("tap \"COMPARTIR VIAJE\""), "\"El campo es obligatorio.\""));
             Assert.True(((AutoCompartidoViajeVO)d.PaginaActual.BindingContext).Dias.Viernes);
         }
 

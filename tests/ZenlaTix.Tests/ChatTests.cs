@@ -15,11 +15,11 @@ namespace ZenlaTix.Tests
     public class ChatTests
     {
         // The other user, driven in-process through the app's own classes; what its hub connection receives goes to eventos.
-        static SignalRCliente Conectar(Dispositivo d, string usuario, ConcurrentQueue<string> eventos)
+        internal static SignalRCliente Conectar(Dispositivo d, string usuario, ConcurrentQueue<string> eventos)
         {
             return Correr(d, async () =>
             {
-                var token = await new RestService().CheckLoginAsync(new VO.Usuario.UsuarioVO { TenancyName = "default", UsernameOrEmailAddress = usuario, Password = "123qwe" });
+                var token = await new RestService().CheckLoginAsync(Entorno.Usuario(usuario));
                 var cliente = new SignalRCliente { Token = token };
                 cliente.OnMessageReceived += (s, m) => eventos.Enqueue(m.Side + " " + m.Message);
                 cliente.OnUserConnectNotification += (s, u) => eventos.Enqueue(u.UserId + (u.IsConnected ? " en línea" : " desconectado"));
@@ -28,7 +28,7 @@ namespace ZenlaTix.Tests
             });
         }
 
-        static void Enviar(Dispositivo d, SignalRCliente cliente, long destino, string texto)
+        internal static void Enviar(Dispositivo d, SignalRCliente cliente, long destino, string texto)
         {
             Correr(d, async () => { await cliente.SendMessage(new ChatMensajeInputVO { TenantId = 1, UserId = destino, Message = texto }); return true; });
         }
@@ -120,9 +120,7 @@ namespace ZenlaTix.Tests
         {
             using var servidor = new Servidor();
             var carpeta = Entorno.NuevaCarpeta();
-            var d = Entorno.Arrancar(carpeta);
-            Entorno.Configurar(d, servidor.Url);
-            Entorno.IniciarSesion(d, "conductor");
+            var d = Entorno.Sesion(servidor, "conductor", carpeta);
             d = Entorno.Arrancar(carpeta, new Dictionary<string, object> { ["evento"] = "7", ["chatcontacto"] = "2" });
             Assert.Contains("main page: NavigationPage(WaitPage)", d.Pantalla());
             Assert.True(d.Esperar(() => d.PaginaActual is ChatMensajeListPage, 15), d.Pantalla());

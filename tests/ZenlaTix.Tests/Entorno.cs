@@ -114,12 +114,14 @@ namespace ZenlaTix.Tests
         /// <summary>
         /// A device configured for the server and signed in as the given user, on the main page.
         /// </summary>
-        public static Dispositivo Sesion(Servidor servidor, string usuario)
+        public static Dispositivo Sesion(Servidor servidor, string usuario, string carpeta = null)
         {
-            var d = Arrancar();
+            var d = Arrancar(carpeta);
             Configurar(d, servidor.Url);
             IniciarSesion(d, usuario);
             return d;
         }
+
+        public static VO.Usuario.UsuarioVO Usuario(string usuario) => new VO.Usuario.UsuarioVO { TenancyName = "default", UsernameOrEmailAddress = usuario, Password = "123qwe" };
     }
 }

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Threading.Tasks;
 using Android;
 using Xunit;
 
@@ -83,9 +82,7 @@ namespace ZenlaTix.Tests
         {
             using var servidor = new Servidor();
             var carpeta = Entorno.NuevaCarpeta();
-            var d = Entorno.Arrancar(carpeta);
-            Entorno.Configurar(d, servidor.Url);
-            Entorno.IniciarSesion(d, "conductor");
+            var d = Entorno.Sesion(servidor, "conductor", carpeta);
             d.Ejecutar("tap \"Menú\"");
             d.Ejecutar("tap \"Cambiar contraseña\"");
             Assert.Contains("Label \"El campo es requerido\"", d.Ejecutar("tap \"Cambiar contraseña\""));
@@ -115,9 +112,7 @@ namespace ZenlaTix.Tests
         {
             using var servidor = new Servidor();
             var carpeta = Entorno.NuevaCarpeta();
-            var d = Entorno.Arrancar(carpeta);
-            Entorno.Configurar(d, servidor.Url);
-            Entorno.IniciarSesion(d, "conductor");
+            var d = Entorno.Sesion(servidor, "conductor", carpeta);
             Assert.Contains("¿Confirma que desea cerrar sesión?", d.Ejecutar("tap \"Cerrar sesión\""));
             d.Ejecutar("cancel");
             Assert.IsType<Pages.PrincipalPage>(d.PaginaActual);
@@ -181,13 +176,8 @@ namespace ZenlaTix.Tests
             d.Ejecutar("back");
             d.Ejecutar("tap \"Chat\"");
             d.Ejecutar("tap \"Paula Pasajera\"");
-            var tercero = Task.Run(async () =>
-            {
-                var cliente = new Util.SignalRCliente { Token = await new Util.RestService().CheckLoginAsync(new VO.Usuario.UsuarioVO { TenancyName = "default", UsernameOrEmailAddress = "tercero", Password = "123qwe" }) };
-                await cliente.Start();
-                await cliente.SendMessage(new VO.Chat.ChatMensajeInputVO { TenantId = 1, UserId = 1, Message = "Hola desde la torre" });
-                return cliente;
-            }).Result;
+            var tercero = ChatTests.Conectar(d, "tercero", new System.Collections.Concurrent.ConcurrentQueue<string>());
+            ChatTests.Enviar(d, tercero, 1, "Hola desde la torre");
             Assert.True(d.Esperar(() => d.Pantalla().Split('\n').Any(l => l.StartsWith("[notification]") && l.Contains("\"Hola desde la torre\""))), d.Pantalla());
             tercero.CloseConnection();
         }
@@ -236,7 +226,7 @@ namespace ZenlaTix.Tests
             Assert.Contains(red.Respuestas, r => r.StartsWith("401 /api/services/app/AvisoPrivacidad/GetAvisoPrivacidadUsuario"));
         }
 
-        static int Veces(string texto, string parte) => texto.Split(parte).Length - 1;
+        internal static int Veces(string texto, string parte) => texto.Split(parte).Length - 1;
     }
 
     /// <summary>
