@@ -12,7 +12,7 @@ namespace ZenlaTix.BD.BS
 
         public ConfiguracionBS()
         {
-            Model = new ConfiguracionModel(DBModel.GetContext());
+            Model = new ConfiguracionModel(DBModel);
         }
 
         public List<ConfiguracionVO> GetConfiguracionList()

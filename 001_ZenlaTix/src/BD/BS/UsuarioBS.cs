@@ -12,7 +12,7 @@ namespace ZenlaTix.BD.BS
 
         public UsuarioBS()
         {
-            Model = new UsuarioModel(DBModel.GetContext());
+            Model = new UsuarioModel(DBModel);
         }
 
         public int SaveUsuario(UsuarioVO miVO)

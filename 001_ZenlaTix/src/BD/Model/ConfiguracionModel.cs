@@ -1,4 +1,5 @@
 using ZenlaTix.BD.Entity;
+using ZenlaTix.BD.BS.Base;
 using ZenlaTix.BD.Model.Base;
 using ZenlaTix.Util;
 using ZenlaTix.VO.Configuracion;
@@ -9,7 +10,7 @@ namespace ZenlaTix.BD.Model
 {
     internal class ConfiguracionModel : BaseModel
     {
-        public ConfiguracionModel(SQLiteConnection context) : base(context)
+        public ConfiguracionModel(IModel dbModel) : base(dbModel)
         {
         }
 

@@ -3,13 +3,14 @@ using SQLite.Net;
 using System.Linq;
 using ZenlaTix.VO.Usuario;
 using ZenlaTix.Util;
+using ZenlaTix.BD.BS.Base;
 using ZenlaTix.BD.Model.Base;
 
 namespace ZenlaTix.BD.Model
 {
     internal class UsuarioModel : BaseModel
     {
-        public UsuarioModel(SQLiteConnection context) : base(context)
+        public UsuarioModel(IModel dbModel) : base(dbModel)
         {
         }
 

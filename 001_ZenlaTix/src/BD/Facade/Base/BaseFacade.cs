@@ -64,6 +64,7 @@ namespace ZenlaTix.BD.Facade.Base
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

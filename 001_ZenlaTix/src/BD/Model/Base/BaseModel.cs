@@ -6,16 +6,16 @@ namespace ZenlaTix.BD.Model.Base
 {
     internal class BaseModel
     {
-        private SQLiteConnection _context;
+        private IModel _dbModel;
 
         protected SQLiteConnection Context
         {
-            get { return _context; }
+            get { return _dbModel.GetContext(); }
         }
 
-        public BaseModel(SQLiteConnection context)
+        public BaseModel(IModel dbModel)
         {
-            _context = context;
+            _dbModel = dbModel;
             
         }
     }

@@ -11,6 +11,7 @@ namespace ZenlaTix.BD.Model.Base
     {
         private SQLiteConnection _context;
         private IConfig _config;
+        private string _path;
 
         public DBModel()
         {
@@ -19,6 +20,7 @@ namespace ZenlaTix.BD.Model.Base
             var dbName = "ZenlaTix.db3";
             var path = Path.Combine(_config.DirectorioDB, dbName);
             _context = new SQLite.Net.SQLiteConnection(_config.Plataforma, path);
+            _path = path;
 
             _context.CreateTable<Usuario>();
             _context.CreateTable<Configuracion>();
@@ -30,12 +32,18 @@ namespace ZenlaTix.BD.Model.Base
         }
 
         public void OpenConnection() {
+            // CloseConnection disposes the connection, so the next call opens a new one.
+            if (_context == null)
+            {
+                _context = new SQLite.Net.SQLiteConnection(_config.Plataforma, _path);
+            }
         }
 
         public void CloseConnection() {
         
             _context.Close();
             _context.Dispose();
+            _context = null;
         }
 
         public void Begin() {
