@@ -24,11 +24,7 @@ namespace ZenlaTix.Tests
 
         public Servidor()
         {
-            var escucha = new TcpListener(IPAddress.Loopback, 0);
-            escucha.Start();
-            int puerto = ((IPEndPoint)escucha.LocalEndpoint).Port;
-            escucha.Stop();
-            Url = "http://127.0.0.1:" + puerto + "/";
+            Url = "http://127.0.0.1:" + Entorno.PuertoLibre() + "/";
             var raiz = new DirectoryInfo(AppContext.BaseDirectory);
             while (!File.Exists(Path.Combine(raiz.FullName, "ZenlaTix.sln")))
                 raiz = raiz.Parent;
@@ -78,6 +74,15 @@ namespace ZenlaTix.Tests
         {
             Dispositivo.CarpetaDatos = carpeta ?? NuevaCarpeta();
             return Dispositivo.Iniciar(extras);
+        }
+
+        public static int PuertoLibre()
+        {
+            var escucha = new TcpListener(IPAddress.Loopback, 0);
+            escucha.Start();
+            int puerto = ((IPEndPoint)escucha.LocalEndpoint).Port;
+            escucha.Stop();
+            return puerto;
         }
 
         public static string NuevaCarpeta()

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Threading.Tasks;
 using Android;
 using Xunit;
 
@@ -38,6 +40,22 @@ namespace ZenlaTix.Tests
             var pantalla = d.Ejecutar("tap \"Restablecer\"");
             Assert.Contains("Entry \"default\" [Tenant]", pantalla);
             Assert.DoesNotContain(servidor.Url, pantalla);
+            d.Ejecutar("back");
+            // One facade serves a second call after the first one closed its connection.
+            var facade = new BD.Facade.ConfiguracionFacade();
+            facade.GetConfiguracionPorCodigo("001");
+            Assert.Equal(servidor.Url, facade.GetConfiguracionPorCodigo("001").Valor);
+            // A commit that fails (another connection still reads the file) is reported, not shown as saved.
+            using var lector = new SQLite.SQLiteConnection(Path.Combine(Dispositivo.CarpetaDatos, "ZenlaTix.db3"));
+            lector.BeginTransaction();
+            lector.ExecuteScalar<int>("select count(*) from Configuracion");
+            d.Ejecutar("tap \"1.0.0.0\"");
+            d.Ejecutar("type \"Tenant\" otro");
+            pantalla = d.Ejecutar("tap \"Guardar\"");
+            Assert.Contains("[alert]", pantalla);
+            Assert.DoesNotContain("se actualizó de forma exitosa", pantalla);
+            lector.Rollback();
+            Assert.Equal("default", facade.GetConfiguracionPorCodigo("002").Valor);
         }
 
         [Fact]
@@ -46,8 +64,17 @@ namespace ZenlaTix.Tests
             using var servidor = new Servidor();
             var carpeta = Entorno.NuevaCarpeta();
             var d = Entorno.Arrancar(carpeta);
-            Entorno.Configurar(d, servidor.Url);
+            // A server that answers 500 with an empty body and no content type.
+            using var falla = new HttpListener();
+            falla.Prefixes.Add($"http://127.0.0.1:{Entorno.PuertoLibre()}/");
+            falla.Start();
+            Task.Run(async () => { while (true) { var c = await falla.GetContextAsync(); c.Response.StatusCode = 500; c.Response.Close(); } });
+            Entorno.Configurar(d, falla.Prefixes.Single());
             d.Ejecutar("type \"Usuario\" conductor");
+            d.Ejecutar("type \"Contraseña\" 123qwe");
+            Assert.Contains("No fue posible obtener una respuesta del servidor.", d.Ejecutar("tap \"Iniciar sesión\""));
+            d.Ejecutar("accept");
+            Entorno.Configurar(d, servidor.Url);
             d.Ejecutar("type \"Contraseña\" mala");
             Assert.Contains("Usuario o contraseña incorrectos.", d.Ejecutar("tap \"Iniciar sesión\""));
             d.Ejecutar("accept");
@@ -75,6 +102,14 @@ namespace ZenlaTix.Tests
             Assert.Contains("Se envió a tu correo una liga para el reset de tu contraseña.", d.Ejecutar("tap \"Restablecer\""));
             d.Ejecutar("accept");
             Assert.IsType<Pages.Login.LoginPage>(d.PaginaActual);
+            // The link is asked for in the tenant that the configuration holds.
+            d.Ejecutar("tap \"1.0.0.0\"");
+            d.Ejecutar("type \"Tenant\" norte");
+            d.Ejecutar("tap \"Guardar\"");
+            d.Ejecutar("accept");
+            d.Ejecutar("tap \"Olvidaste\"");
+            d.Ejecutar("type \"Usuario\" visitante");
+            Assert.Contains("Se envió a tu correo una liga para el reset de tu contraseña.", d.Ejecutar("tap \"Restablecer\""));
         }
 
         [Fact]

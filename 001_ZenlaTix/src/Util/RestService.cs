@@ -709,8 +709,8 @@ namespace ZenlaTix.Util
                 if (
                     (response.StatusCode == System.Net.HttpStatusCode.InternalServerError ||
                      response.StatusCode == System.Net.HttpStatusCode.BadRequest)
-                    && response.Content.Headers.ContentType.MediaType == "application/json"
-                    && JsonConvert.DeserializeObject<ResponseVO<object>>(data).Error != null)
+                    && response.Content.Headers.ContentType?.MediaType == "application/json"
+                    && JsonConvert.DeserializeObject<ResponseVO<object>>(data)?.Error != null)
                 {
                     return;
                 }

@@ -62,8 +62,8 @@ namespace ZenlaTix.Pages.Login
                 aWaiting.Show();
 
                 SendPasswordResetLinkVO miVO = (SendPasswordResetLinkVO)BindingContext;
-                // The tenant is always "default" here, whatever tenant is saved in configuration.
-                miVO.TenancyName = "default";
+                // Tenant comes from configuration code "002", as on LoginPage.
+                miVO.TenancyName = new BD.Facade.ConfiguracionFacade().GetConfiguracionPorCodigo("002").Valor;
 
                 RestService restService = new RestService();
                 await restService.SendPasswordResetLinkAsync(miVO);
