@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Android;
+using Xamarin.Forms;
 using Xunit;
 using ZenlaTix.Pages.AutoCompartido;
 using ZenlaTix.Pages.Chat;
@@ -89,6 +90,13 @@ namespace ZenlaTix.Tests
             Assert.Contains("7.0 \"Ruta Norte\" | \"Carlos Conductor\"", s);
             Assert.Contains("No se encontraron viajes.", Ejecutar(d, "type 6 zzz", "wait 2"));
             Assert.Contains("7.0 \"Ruta Norte\"", Ejecutar(d, "type 6 roma", "wait 2"));
+            // Another office picked while the list loads: the list is of the new office only.
+            var oficina = d.PaginaActual.FindByName<Picker>("cmbOficina");
+            var busqueda = d.PaginaActual.FindByName<SearchBar>("sBar");
+            oficina.SelectedIndex = 1;
+            Assert.True(d.Esperar(() => !busqueda.IsEnabled));
+            oficina.SelectedIndex = 0;
+            Assert.Contains("7.0 \"Ruta Norte\"", d.Ejecutar("wait 1"));
             Assert.Contains("¿Confirma que desea apartar el viaje?", d.Ejecutar("tap 7.0.1"));
             Assert.Contains("¡Tu solicitud fue enviada al responsable del viaje", d.Ejecutar("accept"));
             d.Ejecutar("accept");

@@ -19,6 +19,12 @@ namespace ZenlaTix.Pages.AutoCompartido
 
         private DateTime UltBusqueda;
 
+        // Counts the resets of the search; a load started under an older one drops its results.
+        private int busqueda;
+
+        // A first-page load asked for while another load ran; that load starts it when it ends.
+        private bool pendiente;
+
         private AutoCompartidoFiltroVO filtroVO;
 
         private WaitViewModel aWaiting;
@@ -295,12 +301,14 @@ namespace ZenlaTix.Pages.AutoCompartido
         private async void FillList(bool onScroll = false)
         {
             // One load at a time: the running indicators act as the busy flag for both first-page
-            // and scroll loads.
+            // and scroll loads. A first-page load asked for meanwhile runs when the current one ends.
             if (this.lstView.IsRefreshing || aIndicatorTop.IsRunning || aIndicatorBottom.IsRunning)
             {
+                pendiente = pendiente || !onScroll;
                 return;
             }
 
+            var busquedaActual = busqueda;
             try
             {
                 if (onScroll)
@@ -323,6 +331,12 @@ namespace ZenlaTix.Pages.AutoCompartido
 
                 var restService = new RestService(this.sesion);
                 var lista = await restService.GetBuscarAutoCompartidoList(filtroVO);
+
+                // The area or office changed while loading: these trips belong to the old one.
+                if (busquedaActual != busqueda)
+                {
+                    return;
+                }
 
                 if (lista.Count > 0)
                 {
@@ -373,6 +387,12 @@ namespace ZenlaTix.Pages.AutoCompartido
                 {
                     layoutIndicatorTop.IsVisible = false;
                     aIndicatorTop.IsRunning = layoutIndicatorTop.IsVisible;
+                }
+
+                if (pendiente)
+                {
+                    pendiente = false;
+                    FillList();
                 }
             }
         }
@@ -455,6 +475,8 @@ namespace ZenlaTix.Pages.AutoCompartido
 
             filtroVO.Filter = string.Empty;
             filtroVO.SkipCount = 0;
+            busqueda++;
+            pendiente = false;
 
             Items.Clear();
             layoutLista.IsVisible = true;
