@@ -91,6 +91,12 @@ namespace ZenlaTix.Tests
             Enviar(d, paula, 1, "¿A qué hora?");
             Assert.True(Ver(d, "3.2 \"¿A qué hora?\""), d.Pantalla());
             paula.CloseConnection();
+            // With the server gone the send fails: the user is told and the text stays.
+            servidor.Dispose();
+            d.Ejecutar("type 5 ¿Me lees?");
+            pantalla = d.Ejecutar("tap 6");
+            Assert.Contains("[alert] \"Aviso\"", pantalla);
+            Assert.Contains("5 Editor \"¿Me lees?\"", pantalla);
         }
 
         [Fact]
@@ -150,10 +156,14 @@ namespace ZenlaTix.Tests
             d.Ejecutar("open");
             Assert.True(d.Esperar(() => d.PaginaActual is ChatMensajeListPage p && p.chatContactoVO.FriendUserId == 3, 15), d.Pantalla());
             Assert.True(Ver(d, "3.0 \"Hola, soy Tomás\""), d.Pantalla());
+            // The page's own hub connection (direct mode) changes the list on the main thread only.
+            var hilos = new ConcurrentQueue<int>();
+            ((ChatMensajeListPage)d.PaginaActual).Items.CollectionChanged += (s, e) => hilos.Enqueue(Environment.CurrentManagedThreadId);
             Enviar(d, paula, 1, "¿Sigues ahí?");
             Assert.True(Ver(d, "[notification] \"Paula Pasajera\" \"¿Sigues ahí?\""), d.Pantalla());
             Enviar(d, tomas, 1, "Otra cosa");
             Assert.True(Ver(d, "3.1 \"Otra cosa\""), d.Pantalla());
+            Assert.Equal(new[] { Environment.CurrentManagedThreadId }, hilos);
             Assert.Empty(eventos.Where(e => e.StartsWith("Receiver")));
             paula.CloseConnection();
             tomas.CloseConnection();

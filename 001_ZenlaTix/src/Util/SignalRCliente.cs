@@ -155,8 +155,8 @@ namespace ZenlaTix.Util
         /// <param name="sendChatMessageInput"></param>
         public async Task SendMessage(ChatMensajeInputVO sendChatMessageInput)
         {
-            // Failures are logged and not rethrown. The returned task always completes without
-            // error, so callers cannot tell that a send failed.
+            // Failures are wrapped in TelvirexException and rethrown, as in Start, so the caller
+            // can tell that a send failed.
             try
             {
                 WriteLine(_connection.ConnectionId);
@@ -167,6 +167,7 @@ namespace ZenlaTix.Util
             catch (Exception e)
             {
                 WriteLine("*******************Error SignalR.SendMessage: " + e.Message);
+                throw new Util.TelvirexException(e);
             }
         }
 
@@ -190,8 +191,7 @@ namespace ZenlaTix.Util
                 WriteLine("*******************SignalR.Start.ConnectionId: "+_connection.ConnectionId);
                 await _connection.Start();
                 // register can only be invoked once the connection is up, so it must follow Start.
-                // A failure in either step is wrapped in TelvirexException and rethrown, unlike in
-                // SendMessage.
+                // A failure in either step is wrapped in TelvirexException and rethrown.
                 await _abpCommonHub.Invoke("register");
 
             }

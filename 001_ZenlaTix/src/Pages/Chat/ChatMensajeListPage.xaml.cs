@@ -170,7 +170,8 @@ namespace ZenlaTix.Pages.Chat
         {
             message.CreationTime = message.CreationTimeMobile.Value;
 
-            Items.Add(new ChatMensajeViewItem(message));
+            // Hub callbacks arrive off the main thread, and the list may only change on it.
+            await Device.InvokeOnMainThreadAsync(() => Items.Add(new ChatMensajeViewItem(message)));
             await this.ActualizaScroll();
 
             await this.MarcarLeidos();
