@@ -23,7 +23,7 @@ namespace ZenlaTix.Droid.Renderers
             base.OnElementChanged(e);
 
             // An exact type check, so subclasses of Editor keep the default look.
-            if (Element.GetType() == typeof(Editor))
+            if (Element?.GetType() == typeof(Editor))
             {
                 Control.Background = CreateBackgroundShape(e.NewElement.BackgroundColor.ToAndroid());
                 // Zero padding makes the text reach the edges of the filled rectangle.

@@ -25,7 +25,7 @@ namespace ZenlaTix.Droid.Renderers
             base.OnElementChanged(e);
 
             // An exact type match, so subclasses of Entry keep the native background.
-            if (Element.GetType() == typeof(Entry))
+            if (Element?.GetType() == typeof(Entry))
             {
                 Control.Background = CreateBackgroundShape(e.NewElement.BackgroundColor.ToAndroid());
             }

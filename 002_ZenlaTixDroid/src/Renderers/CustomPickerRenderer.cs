@@ -27,13 +27,13 @@ namespace ZenlaTix.Droid.Renderers
 
             // A CustomPicker gets only its FontSize applied, in sp, and keeps the default
             // background.
-            if (Element.GetType() == typeof(CustomPicker))
+            if (Element?.GetType() == typeof(CustomPicker))
             {
                 var element = (CustomPicker)Element;
                 Control.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)element.FontSize);
 
             }
-            else if (Element.GetType()== typeof(Picker))
+            else if (Element?.GetType()== typeof(Picker))
             {
                 // A plain Picker gets a flat color fill in place of the underline.
                 Control.Background = CreateBackgroundShape(e.NewElement.BackgroundColor.ToAndroid());

@@ -21,7 +21,7 @@ namespace ZenlaTix.Droid.Renderers
         {
             base.OnElementChanged(e);
 
-            if (Element.GetType() == typeof(CustomTimePicker))
+            if (Element?.GetType() == typeof(CustomTimePicker))
             {
                 var element = (CustomTimePicker)Element;
                 Control.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)element.FontSize);
