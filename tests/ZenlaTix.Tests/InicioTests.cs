@@ -43,8 +43,8 @@ namespace ZenlaTix.Tests
             d.Ejecutar("back");
             // One facade serves a second call after the first one closed its connection.
             var facade = new BD.Facade.ConfiguracionFacade();
-            facade.GetConfiguracionPorCodigo("001");
-            Assert.Equal(servidor.Url, facade.GetConfiguracionPorCodigo("001").Valor);
+            facade.GetConfiguracionPorCodigo(BD.IConfiguracion.URL_REST);
+            Assert.Equal(servidor.Url, facade.GetConfiguracionPorCodigo(BD.IConfiguracion.URL_REST).Valor);
             // A commit that fails (another connection still reads the file) is reported, not shown as saved.
             using var lector = new SQLite.SQLiteConnection(Path.Combine(Dispositivo.CarpetaDatos, "ZenlaTix.db3"));
             lector.BeginTransaction();
@@ -55,7 +55,7 @@ namespace ZenlaTix.Tests
             Assert.Contains("[alert]", pantalla);
             Assert.DoesNotContain("se actualizó de forma exitosa", pantalla);
             lector.Rollback();
-            Assert.Equal("default", facade.GetConfiguracionPorCodigo("002").Valor);
+            Assert.Equal("default", facade.GetConfiguracionPorCodigo(BD.IConfiguracion.TENANCY_NAME).Valor);
         }
 
         [Fact]
@@ -256,7 +256,7 @@ namespace ZenlaTix.Tests
             using var nuevo = new Servidor();
             using var red = new Peticiones();
             var d = Entorno.Sesion(servidor, "conductor");
-            new BD.Facade.ConfiguracionFacade().SaveConfiguracion(new VO.Configuracion.ConfiguracionVO { Codigo = "001", Valor = nuevo.Url });
+            new BD.Facade.ConfiguracionFacade().SaveConfiguracion(new VO.Configuracion.ConfiguracionVO { Codigo = BD.IConfiguracion.URL_REST, Valor = nuevo.Url });
             Assert.Contains("Tus datos personales", d.Ejecutar("tap \"Aviso de privacidad\""));
             Assert.Contains(red.Respuestas, r => r.StartsWith("401 /api/services/app/AvisoPrivacidad/GetAvisoPrivacidadUsuario"));
         }

@@ -594,7 +594,7 @@ namespace ZenlaTix.Util
         /// </summary>
         private async Task<T> ExecutePost<T>(string url, RequestVO request, bool reLogin = false, Dictionary<string, object> dict = null)
         {
-            var configuracion = new BD.Facade.ConfiguracionFacade().GetConfiguracionPorCodigo("001");
+            var configuracion = new BD.Facade.ConfiguracionFacade().GetConfiguracionPorCodigo(BD.IConfiguracion.URL_REST);
             // Adds a trailing slash only when one is missing, so the relative paths below join as
             // a subpath. For example, a base ending in "svc" becomes "svc/" and then
             // "svc/api/services/app/...", and a base already ending in "/" is left as it is.

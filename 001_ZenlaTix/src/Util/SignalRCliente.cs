@@ -19,7 +19,7 @@ namespace ZenlaTix.Util
         private IHubProxy _chatHubProxy;
         private IHubProxy _abpCommonHub;
         
-        private readonly string _url = new BD.Facade.ConfiguracionFacade().GetConfiguracionPorCodigo("001").Valor;
+        private readonly string _url = new BD.Facade.ConfiguracionFacade().GetConfiguracionPorCodigo(BD.IConfiguracion.URL_REST).Valor;
 
         //*************************************
         // -> Event to receive server command

@@ -25,7 +25,7 @@ namespace ZenlaTix.Pages.Login
 
             // Codigo "001" is set before addRules so the validator wraps this same instance; Fill
             // then loads the saved values into it.
-            BindingContext = new ConfiguracionVO { Codigo = "001" };
+            BindingContext = new ConfiguracionVO { Codigo = BD.IConfiguracion.URL_REST };
 
             vDisplay = new ValidatorDisplay(this);
             addRules();
@@ -78,9 +78,9 @@ namespace ZenlaTix.Pages.Login
                 BD.Facade.ConfiguracionFacade configuracionFacade = new BD.Facade.ConfiguracionFacade();
                 // Code "002" holds the tenant name and "001" the service URL; LoginPage reads
                 // "002" by the same code.
-                configuracionFacade.SaveConfiguracion(new ConfiguracionVO() { Codigo = "002", Valor = miVO.TenancyName }); 
+                configuracionFacade.SaveConfiguracion(new ConfiguracionVO() { Codigo = BD.IConfiguracion.TENANCY_NAME, Valor = miVO.TenancyName }); 
                 BD.Facade.ConfiguracionFacade configuracionFacade2 = new BD.Facade.ConfiguracionFacade();
-                configuracionFacade2.SaveConfiguracion(new ConfiguracionVO() { Codigo = "001", Valor = miVO.UrlRest });
+                configuracionFacade2.SaveConfiguracion(new ConfiguracionVO() { Codigo = BD.IConfiguracion.URL_REST, Valor = miVO.UrlRest });
 
                 // Busy state is cleared before the alert is awaited, unlike the error paths, which
                 // clear it and then show the alert.
@@ -142,10 +142,10 @@ namespace ZenlaTix.Pages.Login
 
                 // First throws if no entry with this code is stored; the general catch then shows
                 // that error.
-                configuracionVO.TenancyName = listaConfiguraciones.First(m => m.Codigo == "002").Valor;
+                configuracionVO.TenancyName = listaConfiguraciones.First(m => m.Codigo == BD.IConfiguracion.TENANCY_NAME).Valor;
                 this.txtTenancyName.Text = configuracionVO.TenancyName;
 
-                configuracionVO.UrlRest = listaConfiguraciones.First(m => m.Codigo == "001").Valor;
+                configuracionVO.UrlRest = listaConfiguraciones.First(m => m.Codigo == BD.IConfiguracion.URL_REST).Valor;
                 this.txtUrl.Text = configuracionVO.UrlRest;
 
                 aWaiting.Hide();

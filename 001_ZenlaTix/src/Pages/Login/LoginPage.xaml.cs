@@ -63,7 +63,7 @@ namespace ZenlaTix.Pages.Login
 
                 BD.Facade.ConfiguracionFacade configuracionFacade = new BD.Facade.ConfiguracionFacade();
                 // Tenant comes from configuration code "002", written by ConfiguracionPage.
-                VO.Configuracion.ConfiguracionVO configuracionVO = configuracionFacade.GetConfiguracionPorCodigo("002");
+                VO.Configuracion.ConfiguracionVO configuracionVO = configuracionFacade.GetConfiguracionPorCodigo(BD.IConfiguracion.TENANCY_NAME);
 
                 UsuarioVO miVO = (UsuarioVO)BindingContext;
                 miVO.TenancyName = configuracionVO.Valor;

@@ -63,7 +63,7 @@ namespace ZenlaTix.Pages.Login
 
                 SendPasswordResetLinkVO miVO = (SendPasswordResetLinkVO)BindingContext;
                 // Tenant comes from configuration code "002", as on LoginPage.
-                miVO.TenancyName = new BD.Facade.ConfiguracionFacade().GetConfiguracionPorCodigo("002").Valor;
+                miVO.TenancyName = new BD.Facade.ConfiguracionFacade().GetConfiguracionPorCodigo(BD.IConfiguracion.TENANCY_NAME).Valor;
 
                 RestService restService = new RestService();
                 await restService.SendPasswordResetLinkAsync(miVO);
