@@ -36,7 +36,7 @@ namespace ZenlaTix.Pages.AvisoOportuno
                 MaxResultCount = 20,
                 SkipCount = 0,
                 TipoEstatus = 1,
-                TipoCategoria = 3,
+                TipoCategoria = (int)CategoriaContenidoTipo.AvisoOportuno,
                 Sorting = "Orden"
             };
             aWaiting = new WaitViewModel();

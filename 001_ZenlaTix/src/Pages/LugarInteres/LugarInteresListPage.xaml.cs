@@ -50,7 +50,7 @@ namespace ZenlaTix.Pages.LugarInteres
                 MaxResultCount = 20,
                 SkipCount = 0,
                 TipoEstatus = 1, //Estatus: Activo
-                TipoCategoria = 2, //Tipo de contenido: Lugar de interes
+                TipoCategoria = (int)CategoriaContenidoTipo.LugaresDeInteres,
                 CategoriaId = categoriaContenidoVO.Id,
                 Sorting = "Orden"
             };

@@ -48,7 +48,7 @@ namespace ZenlaTix.Pages.PrimerDia
                 MaxResultCount = 20,
                 SkipCount = 0,
                 TipoEstatus = 1, //ACTIVO
-                TipoCategoria = 1, //MI PRIMER DIA
+                TipoCategoria = (int)CategoriaContenidoTipo.MiPrimerDia,
                 CategoriaId = categoriaContenidoVO.Id,
                 Sorting = "Orden"
             };

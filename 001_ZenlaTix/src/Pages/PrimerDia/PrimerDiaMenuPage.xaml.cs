@@ -49,7 +49,7 @@ namespace ZenlaTix.Pages.PrimerDia
                 MaxResultCount = 20,
                 SkipCount = 0,
                 TipoEstatus = 1, //ACTIVO
-                TipoCategoria = 1, //MI PRIMER DIA
+                TipoCategoria = (int)CategoriaContenidoTipo.MiPrimerDia,
                 Sorting = "Orden"
             };
 
