@@ -335,14 +335,14 @@ namespace Android
                     Filas(lista, contador, sb);
                 return;
             }
-            foreach (var hijo in ((IElementController)elemento).LogicalChildren)
+            foreach (var hijo in elemento.LogicalChildren)
                 Recorrer(hijo, visible, sb);
         }
 
         // Rows are numbered N.i, their tappable parts N.i.k; the first eight rows are on screen (ItemAppearing).
         void Filas(ListView lista, int n, StringBuilder sb)
         {
-            var celdas = ((ITemplatedItemsView<Cell>)lista).TemplatedItems;
+            var celdas = lista.TemplatedItems;
             for (int i = 0; i < celdas.Count; i++)
             {
                 var celda = celdas[i];
@@ -375,7 +375,7 @@ namespace Android
                 }
                 partes.Add(texto.StartsWith("Label ") ? texto.Substring(6) : texto);
             }
-            foreach (var hijo in ((IElementController)elemento).LogicalChildren)
+            foreach (var hijo in elemento.LogicalChildren)
                 Partes(hijo, fila, partes);
         }
 
@@ -540,7 +540,7 @@ namespace Android
                     var hora = TimeSpan.ParseExact(valor, @"h\:mm", CultureInfo.InvariantCulture);
                     return Correr(() => reloj.Time = hora);
                 case "scroll" when objetivo is ListView lista:
-                    var celdas = ((ITemplatedItemsView<Cell>)lista).TemplatedItems.ToList();
+                    var celdas = lista.TemplatedItems.ToList();
                     foreach (var celda in celdas.Where(x => aparecidas.Add(x) || x == celdas.Last()))
                         porAparecer.Add((lista, celda));
                     return null;
@@ -553,7 +553,7 @@ namespace Android
             switch (objetivo)
             {
                 case Button boton:
-                    return Correr(((IButtonController)boton).SendClicked);
+                    return Correr(boton.SendClicked);
                 case Switch interruptor:
                     return Correr(() => interruptor.IsToggled = !interruptor.IsToggled);
                 case Cell celda when celda.Parent is ListView lista:

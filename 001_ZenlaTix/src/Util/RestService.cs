@@ -155,8 +155,7 @@ namespace ZenlaTix.Util
                 throw new TelvirexException(TelvirexExceptionResult.ErrorControlado, responseVO.Error.Message + Environment.NewLine + responseVO.Error.Details);
             }
             if (responseVO.Result != null) {
-                var result = responseVO.Result;
-                result.PasajerosList = await GetAutoCompartidoPasajeroList(new EntidadVO<long>() { Id = responseVO.Result.Id.Value });
+                responseVO.Result.PasajerosList = await GetAutoCompartidoPasajeroList(new EntidadVO<long>() { Id = responseVO.Result.Id.Value });
             }
 
             return responseVO.Result;
@@ -177,8 +176,7 @@ namespace ZenlaTix.Util
             }
             if (responseVO.Result != null)
             {
-                var result = responseVO.Result;
-                result.PasajerosList = await GetAutoCompartidoPasajeroList(new EntidadVO<long>() { Id = responseVO.Result.Id.Value });
+                responseVO.Result.PasajerosList = await GetAutoCompartidoPasajeroList(new EntidadVO<long>() { Id = responseVO.Result.Id.Value });
             }
 
             return responseVO.Result;

@@ -36,7 +36,6 @@ namespace ZenlaTix.Droid.Services
         /// </summary>
         public void ShowNotification(string contentTitle, string contentText, Dictionary<string, object> args)
         {
-            var context = global::Xamarin.Forms.Forms.Context;
             // A null args is treated as no extra entries.
             args = args ?? new Dictionary<string, object>();
 

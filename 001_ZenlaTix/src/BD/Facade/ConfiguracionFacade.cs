@@ -18,8 +18,7 @@ namespace ZenlaTix.BD.Facade
             try
             {
                 OpenConnection();
-                List<ConfiguracionVO> result = ((ConfiguracionBS)bussines).GetConfiguracionList();
-                return result;
+                return ((ConfiguracionBS)bussines).GetConfiguracionList();
             }
             catch (Exception)
             {
@@ -36,8 +35,7 @@ namespace ZenlaTix.BD.Facade
             try
             {
                 OpenConnection();
-                ConfiguracionVO result = ((ConfiguracionBS)bussines).GetConfiguracionPorCodigo(codigo);
-                return result;
+                return ((ConfiguracionBS)bussines).GetConfiguracionPorCodigo(codigo);
             }
             catch (Exception)
             {

@@ -38,8 +38,7 @@ namespace ZenlaTix.BD.Facade
             try
             {
                 OpenConnection();
-                UsuarioVO result = ((UsuarioBS)bussines).GetUsuario();
-                return result;
+                return ((UsuarioBS)bussines).GetUsuario();
             }
             catch (Exception)
             {

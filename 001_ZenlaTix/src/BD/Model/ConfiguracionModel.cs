@@ -34,8 +34,7 @@ namespace ZenlaTix.BD.Model
             model.codigo = miVO.Codigo;
             model.valor = miVO.Valor; 
 
-            int response = Context.Insert(model);
-            return response;
+            return Context.Insert(model);
         }
 
         public int UpdateConfiguracion(ConfiguracionVO miVO)

@@ -36,8 +36,7 @@ namespace ZenlaTix.BD.Model
             model.contrasenia = miVO.Password;
             model.instancia = miVO.TenancyName;
 
-            int response = Context.Insert(model);
-            return response;
+            return Context.Insert(model);
         }
 
         public int UpdateUsuario(UsuarioVO miVO)

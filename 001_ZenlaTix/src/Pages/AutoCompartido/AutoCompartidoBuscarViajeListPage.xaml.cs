@@ -170,7 +170,6 @@ namespace ZenlaTix.Pages.AutoCompartido
                     for (int i = 0; i < misViajes.Count; i++)
                     {
                         var mvo = misViajes[i];
-                        var miv = new AutoCompartidoViajeViewItem(mvo);
 
                         msg += (i > 0 ? ", " : "") + mvo.EmpleadoDesc;
                     }

@@ -31,7 +31,6 @@ namespace ZenlaTix.Pages.AutoCompartido
 
         void OnItemTapped(Object sender, ItemTappedEventArgs e)
         {
-            ListView listView = (ListView)sender;
             AutoCompartidoDiaVO temp = (AutoCompartidoDiaVO)e.Item;
             // Only flips the flag. This handler changes no check-mark grid, so nothing on screen
             // follows this path.

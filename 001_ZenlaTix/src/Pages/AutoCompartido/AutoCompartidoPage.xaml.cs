@@ -494,7 +494,7 @@ namespace ZenlaTix.Pages.AutoCompartido
             lblEspacios.Text = seleccionar;
             lblEspaciosSuperior.Text = lblEspacios.Text;
 
-            tpHorario.Time = (TimeSpan)miVO.Hora.Value.TimeOfDay;
+            tpHorario.Time = miVO.Hora.Value.TimeOfDay;
             lblHorario.Text = tpHorario.Time.ToDateTime().ToTimeFormat();
             lblHorarioSuperior.Text = lblHorario.Text;
 
@@ -575,7 +575,7 @@ namespace ZenlaTix.Pages.AutoCompartido
                 }
             }
 
-            tpHorario.Time = (TimeSpan)miVO.Hora.Value.TimeOfDay;
+            tpHorario.Time = miVO.Hora.Value.TimeOfDay;
             lblHorario.Text = tpHorario.Time.ToDateTime().ToTimeFormat();
             lblHorarioSuperior.Text = lblHorario.Text;
 
@@ -761,9 +761,7 @@ namespace ZenlaTix.Pages.AutoCompartido
                 IsBusy = true; aWaiting.Show();
 
                 var restService = new RestService(sesion);
-                var pasajeroList = await restService.GetAutoCompartidoPasajeroList(new EntidadVO<long> { Id = id });
-
-                miVO.PasajerosList = pasajeroList;
+                miVO.PasajerosList = await restService.GetAutoCompartidoPasajeroList(new EntidadVO<long> { Id = id });
                 cargarPasajeros(miVO.PasajerosList);
 
                 aWaiting.Hide(); IsBusy = false;

@@ -134,7 +134,7 @@ namespace ZenlaTix.Pages.Login
             {
                 aWaiting.Show();
 
-                ConfiguracionVO configuracionVO = ((ConfiguracionVO)BindingContext); ;
+                ConfiguracionVO configuracionVO = (ConfiguracionVO)BindingContext;
 
                 BD.Facade.ConfiguracionFacade configuracionFacade = new BD.Facade.ConfiguracionFacade();
 
