@@ -169,7 +169,7 @@ namespace ZenlaTix
                 if (pushActionRouter != null)
                 {
                     WriteLine("App.OnNotificationOpened pushActionRouter");
-                    PrincipalPage app = null;
+                    PrincipalPage principalPage = null;
                     if (MainPage != null)
                     {
                         // The chat pages' SignalR connections are closed before the stack is
@@ -177,9 +177,9 @@ namespace ZenlaTix
                         if (((NavigationPage)MainPage).RootPage.GetType() == typeof(PrincipalPage))
                         {
                             WriteLine("App.OnNotificationOpened MainPage.PrincipalPage");
-                            app = ((PrincipalPage)((NavigationPage)MainPage).RootPage);
-                            PushRouter.Principal = app;
-                            foreach (Page p1 in app.Navigation.NavigationStack)
+                            principalPage = ((PrincipalPage)((NavigationPage)MainPage).RootPage);
+                            PushRouter.Principal = principalPage;
+                            foreach (Page p1 in principalPage.Navigation.NavigationStack)
                             {
                                 if (p1.GetType() == typeof(Pages.Chat.ChatContactoListPage))
                                 {
@@ -193,18 +193,18 @@ namespace ZenlaTix
                             }
                             // The target screen must open on top of PrincipalPage, so the stack is
                             // first reduced to the root.
-                            await app.Navigation.PopToRootAsync();
+                            await principalPage.Navigation.PopToRootAsync();
                         }
                         else if (((NavigationPage)MainPage).RootPage.GetType() == typeof(WaitPage))
                         {
                             WriteLine("App.OnNotificationOpened MainPage.WaitPage");
-                            app = new PrincipalPage(new SesionVO() { Usuario = oUsuario });
-                            PushRouter.Principal = app;
-                            MainPage = new NavigationPage(app);
+                            principalPage = new PrincipalPage(new SesionVO() { Usuario = oUsuario });
+                            PushRouter.Principal = principalPage;
+                            MainPage = new NavigationPage(principalPage);
                             WriteLine("App.OnNotificationOpened MainPage.WaitPage Delay");
                             await Task.Delay(3000);
                             WriteLine("App.OnNotificationOpened MainPage.WaitPage OnProcesoRegistro1");
-                            await app.OnProcesoRegistro(oUsuario);
+                            await principalPage.OnProcesoRegistro(oUsuario);
                             WriteLine("App.OnNotificationOpened MainPage.WaitPage OnProcesoRegistro2");
                         }
                         else
@@ -214,13 +214,13 @@ namespace ZenlaTix
                             return;
                         }
                     }
-                    // app is still null here only when MainPage was null.
-                    if (app == null)
+                    // principalPage is still null here only when MainPage was null.
+                    if (principalPage == null)
                     {
                         WriteLine("App.OnNotificationOpened page=null");
                         return;
                     }
-                    this.RedirectTo(pushActionRouter, app);
+                    this.RedirectTo(pushActionRouter, principalPage);
                 }
             }
             catch (Exception e)

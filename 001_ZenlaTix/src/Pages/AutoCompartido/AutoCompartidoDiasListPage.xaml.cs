@@ -26,7 +26,7 @@ namespace ZenlaTix.Pages.AutoCompartido
             this.items = dias;
             InitializeComponent ();
 
-            this.FullList();
+            this.FillList();
 		}
 
         void OnItemTapped(Object sender, ItemTappedEventArgs e)
@@ -53,7 +53,7 @@ namespace ZenlaTix.Pages.AutoCompartido
 
 		}
 
-        private void FullList()
+        private void FillList()
         {
             // One row is built per item, in list order. An empty list leaves the container with no
             // rows.
@@ -67,7 +67,7 @@ namespace ZenlaTix.Pages.AutoCompartido
         {
 
 
-            var psap = new StackLayout()
+            var fila = new StackLayout()
             {
                 Spacing = 0,
                 Orientation = StackOrientation.Vertical,
@@ -147,24 +147,24 @@ namespace ZenlaTix.Pages.AutoCompartido
             grid.IsVisible = entidad.IsSeleccionado;
 
 
-            var tapGestureRecognizerRegreso = new TapGestureRecognizer();
-            // Nothing in the shown code reads this parameter. The Tapped handler takes the row
+            var tapGestureRecognizer = new TapGestureRecognizer();
+            // Nothing reads this parameter. The Tapped handler takes the row
             // from sender instead.
-            tapGestureRecognizerRegreso.CommandParameter = psap;
-            tapGestureRecognizerRegreso.Tapped += (sender, e) =>
+            tapGestureRecognizer.CommandParameter = fila;
+            tapGestureRecognizer.Tapped += (sender, e) =>
 		    {
 
-				// The sender is psap, the row the recognizer is attached to. Its BindingContext is
+				// The sender is fila, the row the recognizer is attached to. Its BindingContext is
 				// the item set further down, so the cast holds.
-				var tappdeItem = (AutoCompartidoDiaVO)((StackLayout)sender).BindingContext;
-				tappdeItem.IsSeleccionado = !tappdeItem.IsSeleccionado;
+				var tappedItem = (AutoCompartidoDiaVO)((StackLayout)sender).BindingContext;
+				tappedItem.IsSeleccionado = !tappedItem.IsSeleccionado;
 
 
                 //visivilidad
-                grid.IsVisible = tappdeItem.IsSeleccionado;
+                grid.IsVisible = tappedItem.IsSeleccionado;
 
             };
-            psap.GestureRecognizers.Add(tapGestureRecognizerRegreso);
+            fila.GestureRecognizers.Add(tapGestureRecognizer);
 
 
             // With no size or colour set, this serves only as a separator placeholder below the
@@ -184,9 +184,9 @@ namespace ZenlaTix.Pages.AutoCompartido
 
             // Must be set before any tap. The tap handler reads the item back from this
             // BindingContext.
-            psap.BindingContext = entidad;
-            psap.Children.Add(_stackGeneral);
-            psap.Children.Add(line);
+            fila.BindingContext = entidad;
+            fila.Children.Add(_stackGeneral);
+            fila.Children.Add(line);
 
             //Lista
             if (this.lstViewFechas.Children.Count == 0)
@@ -195,7 +195,7 @@ namespace ZenlaTix.Pages.AutoCompartido
                 this.lstViewFechas.Children.Add(_line);
             }
 
-            this.lstViewFechas.Children.Add(psap);
+            this.lstViewFechas.Children.Add(fila);
 
 
 

@@ -117,9 +117,9 @@ namespace ZenlaTix.Pages.AutoCompartido
                 RestService restService = new RestService(sesion);
                 var viajesLst = await restService.GetMisViajesList();
 
-                foreach (var msg in viajesLst)
+                foreach (var viaje in viajesLst)
                 {
-                    Items.Add(new AutoCompartidoViajeViewItem(msg));
+                    Items.Add(new AutoCompartidoViajeViewItem(viaje));
                 }
             }
             catch (Exception exc)

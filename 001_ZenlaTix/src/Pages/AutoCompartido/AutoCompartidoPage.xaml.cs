@@ -315,7 +315,7 @@ namespace ZenlaTix.Pages.AutoCompartido
         {
             var diasListPage = new AutoCompartidoDiasListPage(dias);
 
-            diasListPage.Disappearing += (send, abc) =>
+            diasListPage.Disappearing += (send, args) =>
             {
                 calcularDiasDesc();
             };
